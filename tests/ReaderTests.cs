@@ -213,11 +213,11 @@ end_of_head ==================================================
             AssertNodes(points, new[] { -10.5, -10.25, -10 }, new[] { 45.5, 45.25, 45 }, (c, r) => (r + 1) * 4 + c + 1);
         }
 
-        internal static string WriteGri() => WriteText(".gri", @"50 51.5 0 3 0.5 1
-9 9 9 9 4
-8 6 9 2 6 4
-9 0 2
-1 9
+        internal static string WriteGri() => WriteText(".gri", @"50 51.5 0 4 0.5 1
+9 9 9 9 9 4
+8 6 5 9
+3 6 4 7 9 0 2
+1 8 9
 ");
 
         [Fact]
@@ -229,12 +229,12 @@ end_of_head ==================================================
             Assert.True(GriReader.ReadHeader(file, ref gmf));
             Assert.Equal(ModelType.KGri, gmf.GeoidModelType);
             Assert.Equal(new[] { 50.0, 0.0 }, gmf.MinPoint);
-            Assert.Equal(new[] { 51.5, 3.0 }, gmf.MaxPoint);
-            Assert.Equal((4, 4, 0.5, 1.0), (gmf.NumberLat, gmf.NumberLong, gmf.DeltaLat, gmf.DeltaLon));
+            Assert.Equal(new[] { 51.5, 4.0 }, gmf.MaxPoint);
+            Assert.Equal((4, 5, 0.5, 1.0), (gmf.NumberLat, gmf.NumberLong, gmf.DeltaLat, gmf.DeltaLon));
 
-            var heights = new double[,] { { 4, 8, 6 }, { 2, 6, 4 }, { 0, 2, 1 } };
-            var points = GriReader.CreateGrid(file, new Point2d(0.2, 50.1), new Point2d(0.8, 50.4), gmf);
-            AssertNodes(points, new[] { 0.0, 1, 2 }, new[] { 51, 50.5, 50.0 }, (c, r) => heights[r, c]);
+            var heights = new double[,] { { 4, 8, 6, 5 }, { 3, 6, 4, 7 }, { 0, 2, 1, 8 } };
+            var points = GriReader.CreateGrid(file, new Point2d(0.2, 50.1), new Point2d(1.8, 50.4), gmf);
+            AssertNodes(points, new[] { 0.0, 1, 2, 3 }, new[] { 51, 50.5, 50.0 }, (c, r) => heights[r, c]);
         }
 
         [Fact]

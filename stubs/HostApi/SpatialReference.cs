@@ -15,7 +15,6 @@ namespace Autodesk.Infrastructure.SpatialReferenceMgd
 
     public enum CoordinateReferenceSystemDefinitionType
     {
-        Projected = 1,
         Geographic = 2
     }
 

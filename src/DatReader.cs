@@ -8,7 +8,7 @@ namespace IxteNor
 {
     /// <summary>
     /// Every call seeks to an absolute offset, so reads do not depend on where the stream currently
-    /// is. Any failure is logged and returns 0, which then appears as a height of 0.
+    /// is. Any failure is logged and returns NegativeInfinity, which means no height.
     /// </summary>
     internal static class BinaryReaderExtension
     {
@@ -34,7 +34,7 @@ namespace IxteNor
             {
                 Utils.WriteLine(e.Message);
             }
-            return 0;
+            return double.NegativeInfinity;
         }
     }
 

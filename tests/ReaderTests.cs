@@ -143,6 +143,10 @@ namespace IxteNor.Tests
 
             var points = DatReader.CreateGrid(file, new Point2d(10, -30), new Point2d(80, 30), gmf);
             AssertNodes(points, new[] { 0.0, 90, 180 }, new[] { -45.0, 0, 45, 90 }, (c, r) => 3 - r + c / 10.0);
+
+            // At the south pole past the last column the read runs off the end of the file: no height.
+            var edge = DatReader.CreateGrid(file, new Point2d(300, -80), new Point2d(350, -70), gmf);
+            Assert.True(double.IsNegativeInfinity(edge.Single(p => p.X == 450 && p.Y == -90).Z));
         }
 
         internal const string Isg1 = @"begin_of_head ================================================

@@ -48,16 +48,16 @@ namespace IxteNor
 
             // The far edge is the origin plus count times step. For example, 40.0 + 0.25 * 8 =
             // 42.0.
-            var temp_lat = start_lat + delta_lat * num_lat;
-            var temp_long = start_long + delta_long * num_long;
+            var end_lat = start_lat + delta_lat * num_lat;
+            var end_long = start_long + delta_long * num_long;
 
             // Longitudes above 180 are moved into the -180..180 range. For example, 269.0 becomes
             // -91.0.
             start_long = start_long > 180.0 ? start_long - 360.0 : start_long;
-            temp_long = temp_long > 180.0 ? temp_long - 360.0 : temp_long;
+            end_long = end_long > 180.0 ? end_long - 360.0 : end_long;
 
             var point1 = new Point2d(start_lat, start_long);
-            var point2 = new Point2d(temp_lat, temp_long);
+            var point2 = new Point2d(end_lat, end_long);
             gmf.DisplayName = info.Name;
             gmf.DeltaLat = delta_lat;
             gmf.DeltaLon = delta_long;
@@ -113,13 +113,13 @@ namespace IxteNor
             double longMinEdge = gmf.MinPoint[1] + (jin * gmf.DeltaLon);
 
             // Number of grid points to extract
-            int nLong = (int)Math.Ceiling((maxLL.Y - latMinEdge) / gmf.DeltaLat) + 4;
-            int nLat = (int)Math.Ceiling((maxLL.X - longMinEdge) / gmf.DeltaLon) + 4;
+            int nRows = (int)Math.Ceiling((maxLL.Y - latMinEdge) / gmf.DeltaLat) + 4;
+            int nColumns = (int)Math.Ceiling((maxLL.X - longMinEdge) / gmf.DeltaLon) + 4;
             // Clipping to the rows and columns left in the file keeps every read inside the data.
-            nLong = Math.Min(nLong, gmf.NumberLat - iin);
-            nLat = Math.Min(nLat, gmf.NumberLong - jin);
+            nRows = Math.Min(nRows, gmf.NumberLat - iin);
+            nColumns = Math.Min(nColumns, gmf.NumberLong - jin);
             // This returns early only when both counts are zero.
-            if (nLong == 0 && nLat == 0)
+            if (nRows == 0 && nColumns == 0)
             {
                 return gridPtsList;
             }
@@ -128,22 +128,22 @@ namespace IxteNor
             {
                 // Skip to start
                 br.BaseStream.Seek((44 + (4 * iin * gmf.NumberLong)), SeekOrigin.Begin);
-                for (var i = 0; i < nLong; i++)
+                for (var i = 0; i < nRows; i++)
                 {
                     double latIt = gmf.MinPoint[0] + ((iin + i) * gmf.DeltaLat);
                     br.BaseStream.Seek((4 * jin), SeekOrigin.Current); // get to the start of first grid point in row
 
-                    for (int iLon = 0; iLon < nLat; ++iLon)
+                    for (int iLon = 0; iLon < nColumns; ++iLon)
                     {
-                        double k = (gmf.MinPoint[1] + ((jin + iLon) * gmf.DeltaLon));
+                        double longIt = (gmf.MinPoint[1] + ((jin + iLon) * gmf.DeltaLon));
                         double cGeoid_height = br.ReadSingle();
 
-                        var p = new Point3d(k, latIt, cGeoid_height);
+                        var p = new Point3d(longIt, latIt, cGeoid_height);
                         gridPtsList.Add(p);
                     }
                     // Each row consumes exactly 4 * NumberLong bytes (skip, read, skip), so the
                     // next row starts aligned.
-                    br.BaseStream.Seek((4 * (gmf.NumberLong - jin - nLat)), SeekOrigin.Current); // get to the end of last grid point in row
+                    br.BaseStream.Seek((4 * (gmf.NumberLong - jin - nColumns)), SeekOrigin.Current); // get to the end of last grid point in row
                 }
             }
 

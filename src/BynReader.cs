@@ -94,15 +94,15 @@ namespace IxteNor
             jin = Math.Min(Math.Max(0, jin), gmf.NumberLong);
 
             // Number of grid points to extract
-            int nLong = (maxLatSec - minLatSec) / gmf.DeltaLatI + 4;
-            int nLat = (maxLonSec - minLonSec) / gmf.DeltaLonI + 4;
+            int nRows = (maxLatSec - minLatSec) / gmf.DeltaLatI + 4;
+            int nColumns = (maxLonSec - minLonSec) / gmf.DeltaLonI + 4;
             // At least three rows and three columns are read before clipping to the file.
-            nLong = nLong < 3 ? 3 : nLong;
-            nLat = nLat < 3 ? 3 : nLat;
-            nLong = Math.Min(nLong, gmf.NumberLat - iin);
-            nLat = Math.Min(nLat, gmf.NumberLong - jin);
+            nRows = nRows < 3 ? 3 : nRows;
+            nColumns = nColumns < 3 ? 3 : nColumns;
+            nRows = Math.Min(nRows, gmf.NumberLat - iin);
+            nColumns = Math.Min(nColumns, gmf.NumberLong - jin);
 
-            if (nLong == 0 && nLat == 0)
+            if (nRows == 0 && nColumns == 0)
                 return gridPtsList;
 
             using (var br = new BinaryReader(File.OpenRead(fileName)))
@@ -110,22 +110,22 @@ namespace IxteNor
                 // Skip to start
                 br.BaseStream.Seek(80 + (4 * iin * gmf.NumberLong), SeekOrigin.Begin);
 
-                for (int i = 0; i < nLong; i++)
+                for (int i = 0; i < nRows; i++)
                 {
                     // Latitude falls as the row index grows.
                     double latIt = (gmf.North - ((iin + i) * gmf.DeltaLatI)) / 3600.0;
                     br.BaseStream.Seek((4 * jin), SeekOrigin.Current);
-                    for (int iLon = 0; iLon < nLat; ++iLon)
+                    for (int iLon = 0; iLon < nColumns; ++iLon)
                     {
-                        double k = (gmf.West + ((jin + iLon) * gmf.DeltaLonI)) / 3600.0;               // longitude
+                        double longIt = (gmf.West + ((jin + iLon) * gmf.DeltaLonI)) / 3600.0;
 
                         // For example, a stored value of -28350 gives -28.35.
                         double cGeoid_height = br.ReadInt32() / 1000.0;   // geoid height in meters
 
-                        var p = new Point3d(k, latIt, cGeoid_height);
+                        var p = new Point3d(longIt, latIt, cGeoid_height);
                         gridPtsList.Add(p);
                     }
-                    br.BaseStream.Seek((4 * (gmf.NumberLong - jin - nLat)), SeekOrigin.Current); // get to the end of last grid point in row
+                    br.BaseStream.Seek((4 * (gmf.NumberLong - jin - nColumns)), SeekOrigin.Current); // get to the end of last grid point in row
                 }
             }
 

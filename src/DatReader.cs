@@ -77,11 +77,11 @@ namespace IxteNor
             var num_long = lArr[1];
             var little_endian = lArr[2];
 
-            var temp_lat = start_lat + delta_lat * num_lat;
-            var temp_long = start_long + delta_long * num_long;
+            var end_lat = start_lat + delta_lat * num_lat;
+            var end_long = start_long + delta_long * num_long;
 
             gmf.MinPoint = new[] { start_long, start_lat };
-            gmf.MaxPoint = new[] { temp_long, temp_lat };
+            gmf.MaxPoint = new[] { end_long, end_lat };
 
             gmf.NumberLat = (int)num_lat;
             gmf.NumberLong = (int)num_long;
@@ -115,34 +115,34 @@ namespace IxteNor
             var jin = (long)Math.Floor(longMin_modelStart / gmf.DeltaLon);
 
             // Number of grid points to extract
-            var nLong = Math.Ceiling((maxLL.Y - minLL.Y) / Math.Abs(gmf.DeltaLat)) + 2.0;
-            var nLat = Math.Ceiling((maxLL.X - minLL.X) / gmf.DeltaLon) + 2.0;
+            var nRows = Math.Ceiling((maxLL.Y - minLL.Y) / Math.Abs(gmf.DeltaLat)) + 2.0;
+            var nColumns = Math.Ceiling((maxLL.X - minLL.X) / gmf.DeltaLon) + 2.0;
 
             // the bin file has a 44 byte header
             var headerBinoff = gmf.GeoidModelType == ModelType.KBin ? 44 : 0;
 
-            nLong = nLong < 2 ? 2 : nLong;
-            nLat = nLat < 2 ? 2 : nLat;
+            nRows = nRows < 2 ? 2 : nRows;
+            nColumns = nColumns < 2 ? 2 : nColumns;
 
             if (gmf.NumberLat > 0)
             {
-                nLong = Math.Min(nLong, gmf.NumberLat + 2);
+                nRows = Math.Min(nRows, gmf.NumberLat + 2);
             }
             if (gmf.NumberLong > 0)
             {
-                nLat = Math.Min(nLat, gmf.NumberLong + 2);
+                nColumns = Math.Min(nColumns, gmf.NumberLong + 2);
             }
 
             using (var br = new BinaryReader(File.OpenRead(fileName)))
             {
-                for (var i = 0; i < nLong; i++)
+                for (var i = 0; i < nRows; i++)
                 {
                     // As i grows, the row index falls and latitude rises, starting at the row that
                     // contains the minimum.
                     double latIt = 90 + (iin - i) * gmf.DeltaLat;
-                    for (var iLon = 0; iLon < nLat; ++iLon)
+                    for (var iLon = 0; iLon < nColumns; ++iLon)
                     {
-                        var k = (jin + iLon) * gmf.DeltaLon;
+                        var longIt = (jin + iLon) * gmf.DeltaLon;
 
                         var geoidElev = double.NegativeInfinity;
                         if (!gmf.LittleEndian)
@@ -159,7 +159,7 @@ namespace IxteNor
                             geoidElev = t * 0.01;
                         }
 
-                        var p = new Point3d(k, latIt, geoidElev);
+                        var p = new Point3d(longIt, latIt, geoidElev);
                         gridPtsList.Add(p);
                     }
                 }

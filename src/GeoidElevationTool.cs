@@ -51,11 +51,7 @@ namespace IxteNor
         /// </summary>
         public GeoidElevationTool(GeoidModelFile gmSource, GeoidModelFile gmTarget)
         {
-            var exts = new Extents3d();
-            var scale = MeterUnitCode;
-            int vdIntoSrce = (int)VerticalDatumInterpolation.InverseDistanceWeighted;
-            int vdIntoTaget = (int)VerticalDatumInterpolation.InverseDistanceWeighted;
-            SetupTransformation(gmSource, gmTarget, exts, scale, vdIntoSrce, vdIntoTaget);
+            SetupTransformation(gmSource, gmTarget, new Extents3d(), MeterUnitCode, (int)VerticalDatumInterpolation.InverseDistanceWeighted, (int)VerticalDatumInterpolation.InverseDistanceWeighted);
         }
 
         public Point2d ToLLPoint2d(Point3d pt)
@@ -220,8 +216,6 @@ namespace IxteNor
         {
             if (csSource.Id == "NAD27") return "NAD27";
 
-            //List projCS names
-            var lpcsn = new List<CoordinateReferenceSystemDefinition>();
             var listAllCS = CoordinateReferenceSystemDefinition.LoadAll();
             if (listAllCS == null || listAllCS.Count == 0)
             {
@@ -232,13 +226,11 @@ namespace IxteNor
             }
             else
             {
-                lpcsn.AddRange(listAllCS.Where(def => (def.Type == DatumLookupDefinitionType)));
-
-                foreach (var projCS in lpcsn)
+                foreach (var geographicCS in listAllCS.Where(def => (def.Type == DatumLookupDefinitionType)))
                 {
-                    if (projCS.DatumId == csSource.DatumId)
+                    if (geographicCS.DatumId == csSource.DatumId)
                     {
-                        return projCS.Id;
+                        return geographicCS.Id;
                     }
                 }
 

@@ -51,8 +51,8 @@ namespace IxteNor
                 gmf.DeltaLon = Math.Round(delta_long / 3600.0, 8);
                 // The count includes both edges. For example, bounds from 3600 to 7200 with a step
                 // of 60 give 61 rows.
-                gmf.NumberLat = (int)(north - south) / delta_lat + 1;
-                gmf.NumberLong = (int)(east - west) / delta_long + 1;
+                gmf.NumberLat = (north - south) / delta_lat + 1;
+                gmf.NumberLong = (east - west) / delta_long + 1;
                 gmf.LittleEndian = (endian_flag == 1);
 
                 gmf.MinPoint = new[] { south / 3600.0, west / 3600.0 };

@@ -155,8 +155,7 @@ namespace IxteNor
                         {
                             // Short layout: the stride is NumberLong values of 2 bytes each,
                             // scaled by 0.01. For example, 2835 gives 28.35.
-                            var t = br.ReadBinary(2L * (jin + iLon + (iin - i) * gmf.NumberLong), 2);
-                            geoidElev = t * 0.01;
+                            geoidElev = br.ReadBinary(2L * (jin + iLon + (iin - i) * gmf.NumberLong), 2) * 0.01;
                         }
 
                         var p = new Point3d(longIt, latIt, geoidElev);

@@ -84,8 +84,8 @@ namespace IxteNor
             var gridPtsList = new List<Point3d>();
 
             // Index to the first grid point
-            int iin = gmf.North - (int)Math.Ceiling(maxLL.Y * 3600);
-            int jin = (int)Math.Floor(minLL.X * 3600) - gmf.West;
+            int iin = gmf.North - maxLatSec;
+            int jin = minLonSec - gmf.West;
             // Integer division by the step gives a row or column index. The -1 adds a margin of
             // one cell before the area.
             iin = (iin / gmf.DeltaLatI) - 1;
